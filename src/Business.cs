@@ -80,9 +80,9 @@ namespace BackupAPI
         }
 
         /// <summary>
-        /// All availability is decided once, on first use of the class. If the file is missing or
-        /// lacks the type, the class stays unavailable for the life of the process and every getter
-        /// throws.
+        /// All availability is decided once, on first use of the class. If the file is missing, fails
+        /// to load or lacks the type, the class stays unavailable for the life of the process and
+        /// every getter throws.
         /// </summary>
         static Business()
         {
@@ -98,17 +98,26 @@ namespace BackupAPI
             AssemblyName backupAPIAssemblyName = new AssemblyName();
             backupAPIAssemblyName.CodeBase = _assemblyPath;
             // Loading by CodeBase puts the assembly into the current domain, where it can never be
-            // unloaded for the rest of the process.
-            Assembly assembly = AppDomain.CurrentDomain.Load(backupAPIAssemblyName);
+            // unloaded for the rest of the process. A file that fails to load leaves the class
+            // unavailable.
+            Assembly assembly = null;
+            try
+            {
+                assembly = AppDomain.CurrentDomain.Load(backupAPIAssemblyName);
+            }
+            catch (Exception)
+            {
+                return;
+            }
             // Passing false returns null instead of throwing when the type is absent, so a file
             // that does not host the API just leaves the class unavailable.
             Type obj = assembly.GetType(API_ID, false);
             if (obj != null)
             {
-                // The cast throws if the type does not implement IBackupStatus. Since that happens
-                // inside the static constructor, the class would then fail to initialize.
-                StatusFarm = (IBackupStatus)assembly.CreateInstance(API_ID);
-                _isBackupStatusAvailable = true;
+                // A type that does not implement IBackupStatus gives null and leaves the class
+                // unavailable.
+                StatusFarm = assembly.CreateInstance(API_ID) as IBackupStatus;
+                _isBackupStatusAvailable = StatusFarm != null;
             }
             else
             {

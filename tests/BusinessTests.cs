@@ -87,6 +87,17 @@ namespace BackupAPI.Tests
             Lay(typeof(Business).Assembly.Location, path);
             Reload();
             Assert.False(Business.IsBackupStatusAvailable);
+
+            // A file that is no assembly, and a BackupAPI.BackupStatus that is no IBackupStatus
+            path = PointAt(NewFolder());
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllText(path, "no assembly");
+            Reload();
+            Assert.False(Business.IsBackupStatusAvailable);
+            path = PointAt(NewFolder());
+            Lay(typeof(BusinessTests).Assembly.Location, path);
+            Reload();
+            Assert.False(Business.IsBackupStatusAvailable);
         }
 
         [Fact]
@@ -121,5 +132,13 @@ namespace BackupAPI.Tests
             Business.GetLastBackupDate(out DateTime date);
             Assert.Equal(new DateTime(2026, 11, 30, 22, 15, 0), date);
         }
+    }
+}
+
+namespace BackupAPI
+{
+    /// <summary>Holds the API's type name without implementing IBackupStatus.</summary>
+    public class BackupStatus
+    {
     }
 }
