@@ -29,7 +29,7 @@ namespace BackupAPI
             }
         }
 
-        private static IBackupStatus StatusFarm = null;
+        private static IBackupStatus _backupStatus = null;
 
         #endregion
         #region Methods
@@ -44,7 +44,7 @@ namespace BackupAPI
             throwIfNoAssembly();
             // The facade takes pending first and backed-up second, while the status object takes
             // them the other way round; keep this mapping when either signature changes.
-            StatusFarm.GetFilesStatus(out filesBackedUp, out filesPendingForBackup, out filesFailedToBackup);
+            _backupStatus.GetFilesStatus(out filesBackedUp, out filesPendingForBackup, out filesFailedToBackup);
         }
 
         /// <summary>
@@ -55,7 +55,7 @@ namespace BackupAPI
         public static void GetStorageInfo(out long storageBytesUsed, out long storageBytesCapacity)
         {
             throwIfNoAssembly();
-            StatusFarm.GetStorageStatus(out storageBytesUsed, out storageBytesCapacity);
+            _backupStatus.GetStorageStatus(out storageBytesUsed, out storageBytesCapacity);
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace BackupAPI
         public static void GetAccountStatus(out string StatusMessage, out bool isActive)
         {
             throwIfNoAssembly();
-            StatusFarm.GetAccountStatus(out StatusMessage, out isActive);
+            _backupStatus.GetAccountStatus(out StatusMessage, out isActive);
         }
 
 
@@ -76,7 +76,7 @@ namespace BackupAPI
         public static void GetLastBackupDate(out DateTime lastBackupDate)
         {
             throwIfNoAssembly();
-            lastBackupDate = StatusFarm.GetLastBackupDate();
+            lastBackupDate = _backupStatus.GetLastBackupDate();
         }
 
         /// <summary>
@@ -86,7 +86,7 @@ namespace BackupAPI
         /// </summary>
         static Business()
         {
-            StatusFarm = null;
+            _backupStatus = null;
             _isBackupStatusAvailable = false;
 
             bool spareCoreAssemblyExists = File.Exists(_assemblyPath);
@@ -116,8 +116,8 @@ namespace BackupAPI
             {
                 // A type that does not implement IBackupStatus gives null and leaves the class
                 // unavailable.
-                StatusFarm = assembly.CreateInstance(API_ID) as IBackupStatus;
-                _isBackupStatusAvailable = StatusFarm != null;
+                _backupStatus = assembly.CreateInstance(API_ID) as IBackupStatus;
+                _isBackupStatusAvailable = _backupStatus != null;
             }
             else
             {
@@ -128,7 +128,7 @@ namespace BackupAPI
         }
 
         /// <summary>
-        /// Every public getter calls this first, because StatusFarm is null whenever the flag is
+        /// Every public getter calls this first, because _backupStatus is null whenever the flag is
         /// false.
         /// </summary>
         private static void throwIfNoAssembly()
