@@ -111,8 +111,8 @@ namespace BackupAPI
             }
             // Passing false returns null instead of throwing when the type is absent, so a file
             // that does not host the API just leaves the class unavailable.
-            Type obj = assembly.GetType(API_ID, false);
-            if (obj != null)
+            Type backupStatusType = assembly.GetType(API_ID, false);
+            if (backupStatusType != null)
             {
                 // A type that does not implement IBackupStatus gives null and leaves the class
                 // unavailable.
@@ -218,8 +218,8 @@ namespace BackupAPI
                     assembly = LoadAssembly(domain, assPath); // load the assembly
                     if (assembly != null)
                     {
-                        Type obj = assembly.GetType(API_ID, false); //search for the type of the object in the assembly
-                        if (obj != null) //2 conditions need to be met
+                        Type backupStatusType = assembly.GetType(API_ID, false); //search for the type of the object in the assembly
+                        if (backupStatusType != null) //2 conditions need to be met
                         {
                             // Returns a fresh, empty AssemblyName; the matched path is not copied
                             // into it.
